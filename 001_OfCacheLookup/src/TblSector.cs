@@ -11,9 +11,8 @@ namespace OfCacheLookup
         {
 
             /// <summary>
-            /// Never returns greater than zero, so entries are kept in insertion order instead of a
-            /// sorted order, and a duplicate key is only caught when the search happens to reach
-            /// it.
+            /// Returns 1 for any unequal pair, so entries keep their load order, longest TelNo
+            /// first, and a duplicate key is only caught when the search happens to reach it.
             /// </summary>
             public int Compare(string x, string y)
             {
@@ -23,7 +22,7 @@ namespace OfCacheLookup
                     return 0;
                 }
 
-                return -1;
+                return 1;
             }
 
         }
