@@ -77,7 +77,9 @@ namespace IxraBex.Tests
 
             Assert.Equal(2, RegisterMe(account, ""));
             Assert.DoesNotContain(account, File.Exists(SiteRecord) ? File.ReadAllText(SiteRecord) : "");
-            Assert.Contains("RegisterMe: myForm.Register returned: 2", File.ReadAllText(_errorFile));
+            string log = File.ReadAllText(_errorFile);
+            Assert.Contains("The e-mail address is missing.", log);
+            Assert.Contains("RegisterMe: myForm.Register returned: 2", log);
         }
 
         [Fact]
