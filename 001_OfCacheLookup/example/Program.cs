@@ -14,7 +14,7 @@ namespace OfCacheLookupExample
         {
             if (args[0] == "--tblsp")
             {
-                ITblSpLookup lookup = new TblSpLookup(args[1]);
+                ITblSpLookup lookup = new TblSpLookup { ConnectionString = args[1] };
                 for (int i = 2; i < args.Length; i++)
                 {
                     Console.WriteLine(args[i] + " " + lookup.GetBand(args[i]));

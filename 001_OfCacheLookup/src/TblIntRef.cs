@@ -29,8 +29,8 @@ namespace OfCacheLookup
         }
 
         /// <summary>
-        /// Tries each prefix length in turn and keeps the first length that gives candidate rows;
-        /// the band returned is always "I".
+        /// Tries each prefix length in turn and keeps the first length that gives a dial code the
+        /// number begins with; the band returned is always "I".
         /// </summary>
         public (string, string) FindDistbandChargeGroupFromIntRef(string endpointNumber,IEnumerable<int> searchLengths)
         {
@@ -42,7 +42,7 @@ namespace OfCacheLookup
             foreach (int searchLength  in searchLengths )
             {
                 thisRowScanResult = RowScanWithLike(searchLength, endpointNumber).ToList();
-                if (thisRowScanResult.Count() != 0)
+                if (thisRowScanResult.Any(x => endpointNumber.Left(x.DialCode.Length) == x.DialCode))
                 {
                     break;
                 }

@@ -41,8 +41,8 @@ namespace OfCacheLookup
         }
 
         /// <summary>
-        /// Tries 5 leading digits, then 4, and returns null when no sector's TelNo begins the
-        /// number.
+        /// Tries 5 leading digits, then 4 when no 5-digit candidate's TelNo begins the number, and
+        /// returns null when no sector's TelNo begins it.
         /// </summary>
         public SectorAndName FindSector(string endpointNumber)
         {
@@ -54,7 +54,7 @@ namespace OfCacheLookup
          
             var thisRowScanResult = RowScan(5, endpointNumber).ToList();
 
-            if (thisRowScanResult.Count() == 0) {            
+            if (thisRowScanResult.Any(x => endpointNumber.Left(x.TelNo.Length) == x.TelNo) == false) {            
                 thisRowScanResult = RowScan(4, endpointNumber).ToList();            
             }
 

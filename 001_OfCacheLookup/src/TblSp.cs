@@ -43,7 +43,8 @@ namespace OfCacheLookup
 
         /// <summary>
         /// The first length is matched on leading digits; later lengths need an exact number match.
-        /// With no match both parts are empty.
+        /// The next length is tried until a number that the called number begins with is found; with
+        /// no match both parts are empty.
         /// </summary>
         public (string, string) FindDistbandChargeGroupFromSp(string endpointNumber,IEnumerable<int> searchLengths)
         {
@@ -65,7 +66,7 @@ namespace OfCacheLookup
                 {
                     thisRowScanResult = RowScan(searchLength, endpointNumber,false).ToList();
                 }
-                if (thisRowScanResult.Count() != 0)
+                if (thisRowScanResult.Any(x => endpointNumber.Left(x.Number.Length) == x.Number))
                 {
                     break;
                 }

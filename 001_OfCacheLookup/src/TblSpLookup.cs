@@ -17,8 +17,8 @@ namespace OfCacheLookup
         public TblSpLookup() { }
 
         /// <summary>
-        /// Only this constructor fills the cache; after the parameterless one GetBand fails because
-        /// the cache was never created.
+        /// Fills the cache at once; after the parameterless one, as COM clients create it, the first
+        /// GetBand fills it from ConnectionString.
         /// </summary>
         public TblSpLookup(string connectionString)
         {
@@ -35,6 +35,11 @@ namespace OfCacheLookup
         {
 
             var thisResult = "";
+            if (_thisCache == null)
+            {
+                _thisCache = new SortedList<string, string>();
+                InitAndReadTblSp();
+            }
             // A key that is not present gives null, not an empty string.
             _thisCache.TryGetValue(key, out thisResult);
 
@@ -82,6 +87,8 @@ namespace OfCacheLookup
                 }
                 catch (Exception ex)
                 {
+                    // Leaves the cache unloaded, so the next GetBand tries again.
+                    _thisCache = null;
                     // Rethrowing this way resets the exception's stack trace to this line.
                     throw ex;
                 }

@@ -33,8 +33,10 @@ namespace OfCacheLookup.Tests
         [InlineData("02890111111", "01232222222", "N,Armagh")]            // TblBand2 band 2
         [InlineData("02890111111", "01514222222", "N,Liverpool")]         // pair missing from TblBand2
         [InlineData("02890111111", "01999222222", "N,")]                  // unknown sector
+        [InlineData("02890111111", "01132222222", "N,Leeds")]             // no 5-digit TelNo begins it: 4 digits
         [InlineData("02890111111", "00441234567", "I,United Kingdom")]    // country by dial code
         [InlineData("02890111111", "0018765551234", "I,Jamaica")]         // the "1" case
+        [InlineData("02890111111", "007842123456", "I,Russia")]           // no 3-digit code begins it: shorter codes
         [InlineData("02890111111", "0035312345", "N,Dublin")]             // Northern Ireland landline to Ireland
         [InlineData("07700900123", "0035312345", "I,Ireland")]            // mobile caller to Ireland
         [InlineData("02890111111", "003538712345", "I,Ireland mbl")]      // landline to an Irish mobile
@@ -43,6 +45,7 @@ namespace OfCacheLookup.Tests
         [InlineData("02890111111", "00881123456", "S,Iridium")]           // excluded from international
         [InlineData("02890111111", "08001234567", "F,Freephone")]         // TblSp first length: leading digits
         [InlineData("02890111111", "08451234567", "N,Lo-call")]           // TblSp later length: exact number
+        [InlineData("02890111111", "08001999999", "N,Non-geographic")]    // first length begins no match: later lengths
         [InlineData("02890111111", "09991234567", ",")]                   // not in TblSp
         public void FindDistanceBandChargeGroupRules(string calling, string called, string expected)
         {
@@ -55,6 +58,8 @@ namespace OfCacheLookup.Tests
             var lookup = new TblSpLookup(TablesFixture.SqlServerOleDb);
             Assert.Equal("N", lookup.GetBand("0845"));
             Assert.Null(lookup.GetBand("0845123"));
+            // As a COM client creates it: the first GetBand loads the table.
+            Assert.Equal("N", new TblSpLookup { ConnectionString = TablesFixture.SqlServerOleDb }.GetBand("0845"));
         }
     }
 }
