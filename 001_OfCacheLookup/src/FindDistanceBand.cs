@@ -38,7 +38,7 @@ namespace OfCacheLookup
         }
 
         //Fields.
-        private string _conectionString;
+        private string _connectionString;
         private TblSp _spCache;
         private TblSector _sectorCache;
         private TblIntRef _intRefCache;
@@ -64,22 +64,22 @@ namespace OfCacheLookup
 
         public void SetConnectionString(string connectionString)
         {
-            _conectionString = connectionString;
+            _connectionString = connectionString;
             // The engine is picked by the first marker found in this order, so a string naming
             // both the Access driver and SQL Server is treated as Access.
-            if (connectionString.Contains("Microsoft Access Driver"))
+            if (connectionString.Contains(Constants.JET_ODBC))
             {
                 _thisEngine = DbEngine.MsAccess;
             }
-            else if (connectionString.Contains("{SQL Server}"))
+            else if (connectionString.Contains(Constants.SQLSERVER_ODBC))
             {
                 _thisEngine = DbEngine.MsSqlServer;
             }
-            else if (connectionString.Contains("MSOLEDBSQL"))
+            else if (connectionString.Contains(Constants.SQL_SERVER_OLEDB))
             {
                 _thisEngine = DbEngine.MsSqlServerOleDb;
             }
-            else if(connectionString.Contains("SQLOLEDB"))
+            else if(connectionString.Contains(Constants.SQL_SERVER_OLEDB2))
             {
                 _thisEngine = DbEngine.MsSqlServerOleDb;
             }
@@ -109,8 +109,8 @@ namespace OfCacheLookup
 
         public FindDistanceBand(string connectionString)
         {
-            _conectionString = connectionString;
-            SetConnectionString(_conectionString);
+            _connectionString = connectionString;
+            SetConnectionString(_connectionString);
         }
 
         //Method to return the Distance Band & Charge Group prefixed with a comma.
@@ -152,10 +152,9 @@ namespace OfCacheLookup
         private bool IsCalledNumberInternational(string calledNumber)
         {
             //Exclude 0087/833 etc. (Ref. TblSp)
-            var exclusions = Constants.INTERNATIONAL_EXCLUSIONS;
             // Any number starting with one of the listed prefixes is not treated as international,
             // so "00881..." falls through to the TblSp lookup.
-            var isNotException = exclusions.All(x => calledNumber.StartsWith(x) == false);
+            var isNotException = Constants.INTERNATIONAL_EXCLUSIONS.All(x => calledNumber.StartsWith(x) == false);
 
             if (calledNumber.StartsWith(Constants.PREFIX_00)  && isNotException  )
             {
@@ -172,7 +171,7 @@ namespace OfCacheLookup
         private DistanceBandChargeGroup GetDistanceBandChargeGroupSectorToSector(SectorAndName sectorA, string calledNumber)
         {
 
-            DistanceBandChargeGroup thisResult = new DistanceBandChargeGroup(); ;
+            DistanceBandChargeGroup thisResult = new DistanceBandChargeGroup();
 
             thisResult.DistanceBand = Constants.DISTBAND_NATIONAL;
             int band;
@@ -227,12 +226,10 @@ namespace OfCacheLookup
             //Sort out the local/national.
             if (IsCalledNumberLocalNational(calledNumber))
             {
-                thisResult = GetDistanceBandChargeGroupSectorToSector(_sectorCache.FindSector(callingNumber), calledNumber);
-
-                return thisResult;
+                return GetDistanceBandChargeGroupSectorToSector(_sectorCache.FindSector(callingNumber), calledNumber);
             }
 
-            //Sort out inational.
+            //Sort out international.
             if (IsCalledNumberInternational(calledNumber))
             {
 
@@ -266,11 +263,10 @@ namespace OfCacheLookup
                 {
                     (thisResult.DistanceBand, thisResult.ChargeGroup) = _intRefCache.FindDistbandChargeGroupFromIntRef(thisNumber, new List<int>() { 3, 2, 1 });
                     thisResult.DistanceBand = Constants.DISTBAND_INTERNATIONAL;
-                    //Northen ireland exception
-                    if (IsNorthenIrelandCallingNumber(callingNumber) && IsMobCall(callingNumber, thisResult.ChargeGroup) == false && IsRepublicIrelandCalledNumber(calledNumber))
+                    //Northern Ireland exception
+                    if (IsNorthernIrelandCallingNumber(callingNumber) && IsMobCall(callingNumber, thisResult.ChargeGroup) == false && IsRepublicIrelandCalledNumber(calledNumber))
                     {
-                        thisResult = GetDistanceBandChargeGroupSectorToSector(_sectorCache.FindSector(callingNumber), calledNumber);
-                        return thisResult;
+                        return GetDistanceBandChargeGroupSectorToSector(_sectorCache.FindSector(callingNumber), calledNumber);
                     }
 
                 }
@@ -294,7 +290,7 @@ namespace OfCacheLookup
             return callingNumber.StartsWith(Constants.PREFIX_07) || chargeGroup.EndsWith("mbl");
         }
 
-        private bool IsNorthenIrelandCallingNumber(string callingNumber)
+        private bool IsNorthernIrelandCallingNumber(string callingNumber)
         {
             return callingNumber.StartsWith(Constants.PREFIX_028);
         }
@@ -388,12 +384,12 @@ namespace OfCacheLookup
             {
                 if (_thisEngine == DbEngine.MsAccess || _thisEngine == DbEngine.MsSqlServer)
                 {
-                    conn = new OdbcConnection(_conectionString);
+                    conn = new OdbcConnection(_connectionString);
                     cmd = new OdbcCommand(sql, (OdbcConnection)conn);
                 }
                 else if (_thisEngine == DbEngine.MsSqlServerOleDb)
                 {
-                    conn = new OleDbConnection(_conectionString);
+                    conn = new OleDbConnection(_connectionString);
                     cmd = new OleDbCommand(sql, (OleDbConnection)conn);
                 }
                 else

@@ -11,7 +11,7 @@ namespace OfCacheLookup
 
         public override string ToString()
         {
-            return TelNo + "," + SectorName + "," + SectorCode.ToString();
+            return TelNo + "," + SectorName + "," + SectorCode;
         }
     }
 }

@@ -62,13 +62,9 @@ namespace OfCacheLookup
 
         private IEnumerable<IntRef> RowScanWithLike(int length,string endpointNumber)
         {
-            IEnumerable<IntRef> thisRowScan = null;
-
             // Keeps codes whose first length digits begin with the number's first length digits,
             // so length 1 on "44..." keeps every code starting "4".
-            thisRowScan = _cache.Where(x => x.Key.Left(length).StartsWith(endpointNumber.Left(length))).Select(x => x.Value);
-
-            return thisRowScan; 
+            return _cache.Where(x => x.Key.Left(length).StartsWith(endpointNumber.Left(length))).Select(x => x.Value);
         }
 
               

@@ -46,9 +46,6 @@ namespace OfCacheLookup
         /// </summary>
         public SectorAndName FindSector(string endpointNumber)
         {
-            string Sector = "";
-            string SectorName = "";
-
             //This could be either 5 or 4 digits, other exceptions exist in the data.
 
          
@@ -64,10 +61,7 @@ namespace OfCacheLookup
 
             if (thisSector != null)
             {
-                Sector = thisSector.SectorCode;
-                SectorName = thisSector.SectorName;
-
-                return new SectorAndName() { Sector = Sector, SectorName = SectorName };
+                return new SectorAndName() { Sector = thisSector.SectorCode, SectorName = thisSector.SectorName };
             }
 
             return null;
@@ -75,11 +69,7 @@ namespace OfCacheLookup
 
         private IEnumerable<Sector> RowScan(int searchDepth, string endpointNumber)
         {
-            IEnumerable<Sector> thisRowScan = null;
-
-            thisRowScan = _cache.Where(x => x.Key.Left(searchDepth) == endpointNumber.Left(searchDepth)).Select(x => x.Value);
-
-            return thisRowScan; 
+            return _cache.Where(x => x.Key.Left(searchDepth) == endpointNumber.Left(searchDepth)).Select(x => x.Value);
         }
     }
 }

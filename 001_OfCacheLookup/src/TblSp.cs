@@ -85,25 +85,22 @@ namespace OfCacheLookup
             return (DistBand, ChargeGroup);
         }
 
-        private IEnumerable<Sp> RowScan(int searchDepth, string endpointNumber,bool leftFeildRestricted)
+        private IEnumerable<Sp> RowScan(int searchDepth, string endpointNumber,bool leftFieldRestricted)
         {
             //Nasty! Mixed use of Left(,). Looking for 00353 Country Code but 00353XXX has exact match so always true!
             //**Restrict the more called number digits**
-            IEnumerable<Sp> thisRowScan = null;
-            if (leftFeildRestricted)   
+            if (leftFieldRestricted)   
             {
                 // Keeps numbers that share the first searchDepth digits with the called number, of
                 // any length.
-                thisRowScan = _cache.Where(x => x.Key.Left(searchDepth) == endpointNumber.Left(searchDepth)).Select(x => x.Value);
+                return _cache.Where(x => x.Key.Left(searchDepth) == endpointNumber.Left(searchDepth)).Select(x => x.Value);
             }
             else
             {
                 // Keeps only numbers exactly equal to the called number's first searchDepth
                 // digits.
-                thisRowScan = _cache.Where(x => x.Key == endpointNumber.Left(searchDepth)).Select(x => x.Value);
+                return _cache.Where(x => x.Key == endpointNumber.Left(searchDepth)).Select(x => x.Value);
             }
-
-            return thisRowScan; 
         }
     }
 }
