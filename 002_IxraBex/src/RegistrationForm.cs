@@ -117,7 +117,7 @@ namespace IxraBex
             }
         }
 
-        // Modified - calling webView2 task initialisation
+        // Calling webView2 task initialisation
         private async Task InitBrowserControl()
         {
             try
@@ -136,7 +136,7 @@ namespace IxraBex
                 if (_fullLogging)
                     _ErrorHandler.LogError("RegistrationForm.InitBrowserControl EnsureCoreWebView2Async complete");
 
-                // Following is complex javascrip created by AI
+                // Following is complex javascript created by AI
                 string script = @"
                     console.log('Script is running in the browser context!');
                     document.onmouseup = function() {
@@ -187,7 +187,7 @@ namespace IxraBex
 
         private void CoreWebView2_ProcessFailed(object sender, Microsoft.Web.WebView2.Core.CoreWebView2ProcessFailedEventArgs e)
         {
-            _ErrorHandler.LogError("CoreWebView2_ProcessFailed: " + e.ProcessDescription.ToString());
+            _ErrorHandler.LogError("CoreWebView2_ProcessFailed: " + e.ProcessDescription);
             _RetVal = 2;
             Close();
         }
@@ -204,11 +204,11 @@ namespace IxraBex
                 {
                     if (_fullLogging)
                         _ErrorHandler.LogError("RegistrationForm.CoreWebView2_SourceChanged _IsRegistered");
-                    string HtmlText = webViewControl.Source.ToString();
+                    string SourceUrl = webViewControl.Source.ToString();
                     if (_fullLogging)
-                        _ErrorHandler.LogError("RegistrationForm.CoreWebView2_SourceChanged htmltext = " + HtmlText);
+                        _ErrorHandler.LogError("RegistrationForm.CoreWebView2_SourceChanged htmltext = " + SourceUrl);
 
-                    if (HtmlText.EndsWith("#"))
+                    if (SourceUrl.EndsWith("#"))
                     {
                         if (_fullLogging)
                             _ErrorHandler.LogError("RegistrationForm.CoreWebView2_SourceChanged htmltext contains Position=");
@@ -280,12 +280,12 @@ namespace IxraBex
                  // the page is CONGRATULATIONS
             {
                 // Read the page html from the browser control
-                string CoreText = await webViewControl.ExecuteScriptAsync("document.documentElement.outerHTML;");
+                string PageHtml = await webViewControl.ExecuteScriptAsync("document.documentElement.outerHTML;");
 
                 if (_fullLogging)
-                    _ErrorHandler.LogError("RegistrationForm.CoreWebView2_NavigationCompleted html=" + CoreText);
+                    _ErrorHandler.LogError("RegistrationForm.CoreWebView2_NavigationCompleted html=" + PageHtml);
 
-                if (CoreText.Contains("CONGRATULATIONS"))
+                if (PageHtml.Contains("CONGRATULATIONS"))
                 {
                     if (_fullLogging)
                         _ErrorHandler.LogError("RegistrationForm.CoreWebView2_NavigationCompleted html contains CONGRATULATIONS");
