@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Stand-in for SQL Server and MS Access: a private MariaDB on 127.0.0.1 with sql_mode=MSSQL.
 # It makes one database for each host (ofcache_sqlserver, ofcache_access), loads the schema of
-# 001_OfCacheLookup into both, adds the host functions that the given SQL calls and MariaDB lacks,
+# OfCacheLookup into both, adds the host functions that the given SQL calls and MariaDB lacks,
 # and registers MariaDB Connector/ODBC with unixODBC under the hosts' driver names.
 # User ofcache, password ofcache. Needs Debian's mariadb-server, unixodbc and odbc-mariadb.
 set -e
@@ -23,7 +23,7 @@ sql -e "DROP USER IF EXISTS ''@localhost, ''@'$(hostname)'; CREATE USER IF NOT E
 for db in ofcache_sqlserver ofcache_access; do
     if ! sql -e "USE $db" 2>/dev/null; then
         sql -e "CREATE DATABASE $db; GRANT ALL ON $db.* TO ofcache"
-        sql "$db" < "$here/../../001_OfCacheLookup/schema.sql"
+        sql "$db" < "$here/../../OfCacheLookup/schema.sql"
     fi
     # LEN as both hosts define it: the length without trailing spaces.
     sql "$db" -e "CREATE OR REPLACE FUNCTION LEN(text VARCHAR(255)) RETURNS INT DETERMINISTIC RETURN CHAR_LENGTH(RTRIM(text))"
